@@ -52,6 +52,29 @@ namespace Stellogistics
         NetOutIntraSystem,
         AllRemoteSlots
     }
+
+    public enum EExcludeMode
+    {
+        Healthy,
+        Tapped90,
+        Full100
+    }
+
+    public enum EModLanguage
+    {
+        English,
+        Chinese,
+        French,
+        German,
+        Japanese
+    }
+
+    public enum ECategoryFilterState
+    {
+        Unchecked,
+        Partial,
+        Checked
+    }
     
     public static class MyPluginInfo
     {

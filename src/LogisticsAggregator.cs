@@ -9,7 +9,7 @@ namespace Stellogistics
     /// list used for filtering. It keeps two short-lived caches, stored item ids and galaxy supply,
     /// held in static state.
     /// </summary>
-    public static class LogisticsAggregator
+    public static partial class LogisticsAggregator
     {
         private struct StationTotals
         {
@@ -176,7 +176,7 @@ namespace Stellogistics
 
             // The system filters run only after every planet is in, because they compare totals
             // for the whole system. Hub links are made afterwards, so they see only what survived.
-            if (starFilterMode == EStarFilterMode.InterstellarOnly)
+            if (starFilterMode == EStarFilterMode.InterstellarSmart)
                 ApplyInterstellarSmartFilter(exportsByItem, importsByItem);
             else if (starFilterMode == EStarFilterMode.NetOutIntraSystem)
                 ApplyNetOutIntraSystemFilter(exportsByItem, importsByItem);
@@ -256,7 +256,7 @@ namespace Stellogistics
 
                     bool externalPair = false;
                     bool internalPair = false;
-                    if (filterMode == EStarFilterMode.InterstellarOnly && gStationPool != null)
+                    if (filterMode == EStarFilterMode.InterstellarSmart && gStationPool != null)
                     {
                         InspectSlotRemotePairs(station, slot, starId, gStationPool, out externalPair, out internalPair);
 
@@ -731,12 +731,12 @@ namespace Stellogistics
         }
 
         /// <summary>
-        /// Ties are broken by item id so the order is stable. FillTargetAsc puts larger capacity
+        /// Ties are broken by item id so the order is stable. ShortageFirst puts larger capacity
         /// first among equal fills. Other sort orders use item id alone.
         /// </summary>
         private static int CompareItems(CombinedLogisticsItem a, CombinedLogisticsItem b, ESortOrder sortOrder)
         {
-            if (sortOrder == ESortOrder.FillTargetAsc)
+            if (sortOrder == ESortOrder.ShortageFirst)
             {
                 int cmp = a.DisplayPercent.CompareTo(b.DisplayPercent);
                 if (cmp != 0) return cmp;

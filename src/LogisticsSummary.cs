@@ -29,6 +29,8 @@ namespace Stellogistics
         public long HubCounterpartMax;    // Max count of the paired component station
         public int HubCounterpartSlots;   // Slot count of the paired component station
         public bool HasLogisticsBottleneck;
+        public int EnergyStarvedSlotCount;
+        public bool HasEnergyBottleneck;
 
         public float FillRatio
         {

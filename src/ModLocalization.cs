@@ -368,7 +368,7 @@ namespace Stellogistics
         /// </summary>
         public static string ExcludeRowLabel(EExcludeMode mode, int warnPct) {
             switch (mode) {
-                case EExcludeMode.Above90: return Pick("Exclude ≥90% (Tapped)", "排除 ≥90% (满仓/在用)", "Exclure ≥90% (Plein)", "≥90% ausblenden (Voll)", "≥90% を除外 (満杯)");
+                case EExcludeMode.Tapped90: return Pick("Exclude ≥90% (Tapped)", "排除 ≥90% (满仓/在用)", "Exclure ≥90% (Plein)", "≥90% ausblenden (Voll)", "≥90% を除外 (満杯)");
                 case EExcludeMode.Full100: return Pick("Exclude 100% Entries", "排除 100% 满仓项", "Exclure entrées à 100%", "100%-Einträge ausblenden", "100% 満杯を除外");
                 default:
                     switch (CurrentLanguage) {

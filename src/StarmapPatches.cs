@@ -6,7 +6,7 @@ namespace Stellogistics
     /// <summary>
     /// Harmony patches to dynamically inject the Stellogistics panel into DSP's Starmap UI.
     /// </summary>
-    public static class StarmapPatches
+    public static partial class StarmapPatches
     {
         /// <summary>
         /// Single panel shared by all patches; null until EnsurePanel builds one, and reset to null
@@ -94,7 +94,7 @@ namespace Stellogistics
             UIStarmapLogisticsPanel panel = EnsurePanel(__instance);
             if (panel != null)
             {
-                panel.OnStarmapOpened();
+                panel.RequestImmediateRefresh();
                 // Runs one update straight after opening rather than waiting for the next
                 // _OnUpdate.
                 panel.OnStarmapUpdate(__instance);

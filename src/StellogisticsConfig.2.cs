@@ -9,59 +9,8 @@ namespace Stellogistics
     /// Manages BepInEx configuration settings for Stellogistics.
     /// Loads and saves the config.cfg file dynamically.
     /// </summary>
-    public class StellogisticsConfig
+    public partial class StellogisticsConfig
     {
-        /// <summary>
-        /// The same ConfigFile the entries below are bound to; every Flush and Save method writes
-        /// through it, so each change reaches disk at once.
-        /// </summary>
-        private readonly ConfigFile _configFile;
-
-        // General settings
-        public ConfigEntry<bool> EnableMod { get; }
-
-        // Logistics settings
-        public ConfigEntry<bool> IncludeOrbitalCollectors { get; }
-        public ConfigEntry<EStarFilterMode> StarSystemFilterMode { get; }
-
-        // Display settings
-        public ConfigEntry<ESortOrder> SortOrder { get; }
-        public ConfigEntry<bool> ShowOnHover { get; }
-        public ConfigEntry<bool> ShowInTransitBar { get; }
-        public ConfigEntry<ERefreshRate> RefreshRate { get; }
-
-        // Thresholds
-        public ConfigEntry<int> CriticalThresholdPercent { get; }
-        public ConfigEntry<int> WarningThresholdPercent { get; }
-        /// <summary>
-        /// Storage fullness percentage at or above which an item is excluded
-        /// when the Exclude Full filter is enabled.
-        /// Default 90. Set to 100 to exclude only items at exactly 100% fullness.
-        /// </summary>
-        public ConfigEntry<int> ExcludeFullThresholdPercent { get; }
-
-        // UI layout settings
-        public const float DefaultPosX = 82f;
-        public const float DefaultPosY = -470f;
-        public const float DefaultWidth = 310f;
-        public const float DefaultMaxHeight = 460f;
-
-        public ConfigEntry<float> PanelWidth { get; }
-        public ConfigEntry<float> PanelMaxHeight { get; }
-
-        // Custom UI location settings
-        public ConfigEntry<bool> UseCustomPosition { get; }
-        public ConfigEntry<float> CustomPanelPosX { get; }
-        public ConfigEntry<float> CustomPanelPosY { get; }
-
-        // Filters
-        public ConfigEntry<EItemCategoryFilter> DefaultCategoryFilter { get; }
-
-        // Per-target category filters serialization
-        public ConfigEntry<string> SavedAstroFilters { get; }
-        public ConfigEntry<string> SavedAstroItemOverrides { get; }
-        public ConfigEntry<string> SavedIgnoredAstros { get; }
-
         /// <summary>
         /// All three caches are filled from their string entries once in the constructor and are
         /// the source of truth afterwards; each Flush method rewrites its whole string from the
@@ -69,16 +18,6 @@ namespace Stellogistics
         /// </summary>
         private readonly Dictionary<string, EItemCategoryFilter> _astroFilterCache = new Dictionary<string, EItemCategoryFilter>();
         private readonly Dictionary<string, HashSet<int>> _astroItemOverridesCache = new Dictionary<string, HashSet<int>>();
-        /// <summary>
-        /// Keyed by galaxy seed so ignore lists from different saves never mix; a seed whose set
-        /// becomes empty is dropped on the next flush.
-        /// </summary>
-        private readonly Dictionary<int, HashSet<int>> _ignoredAstrosBySeed = new Dictionary<int, HashSet<int>>();
-
-        // A single shared filter profile used by every galaxy / planet / star system.
-        // Category filters and per-item overrides write to this one bucket regardless of which
-        // target is currently being viewed, so changes are picked up immediately everywhere.
-        private const string GlobalFilterKey = "global";
 
         public StellogisticsConfig(ConfigFile config)
         {
@@ -129,6 +68,12 @@ namespace Stellogistics
                 "ShowInTransitBar",
                 true,
                 "Show a hatched bar extension on item rows indicating inbound (+ in-transit) cargo on the way.");
+
+            ShowIdleVessels = config.Bind(
+                "Display",
+                "ShowIdleVessels",
+                false,
+                "When false (Default), shows Vessels on route; when true, shows idle Vessels. Click the Vessels text in the header to toggle.");
 
             // Fast, Medium and Slow map to 0.10s, 0.25s and 1.00s; Paused stops only the periodic
             // timer.
@@ -242,6 +187,7 @@ namespace Stellogistics
             ParseSavedAstroFilters();
             ParseSavedAstroItemOverrides();
             ParseSavedIgnoredAstros();
+            ParseSavedFilterState();
         }
 
         // ---- Per-astro filter / exclusion state ----
@@ -475,33 +421,6 @@ namespace Stellogistics
         }
 
         /// <summary>
-        /// Clearing the set leaves an empty set that still takes precedence over the mask, so
-        /// everything shows even if the category mask is narrowed.
-        /// </summary>
-        public void SetCustomItemsAllVisible(int galaxySeed, int astroId, bool visible)
-        {
-            HashSet<int> hiddenSet = GetOrInitHiddenItemsSet(galaxySeed, astroId);
-            if (visible)
-            {
-                hiddenSet.Clear();
-            }
-            else
-            {
-                if (LDB.items != null && LDB.items.dataArray != null)
-                {
-                    foreach (ItemProto item in LDB.items.dataArray)
-                    {
-                        if (item != null && item.ID > 0)
-                        {
-                            hiddenSet.Add(item.ID);
-                        }
-                    }
-                }
-            }
-            FlushSavedAstroItemOverrides();
-        }
-
-        /// <summary>
         /// Copies the set rather than sharing the live reference, so later edits do not change the
         /// snapshot. A null destination does nothing.
         /// </summary>
@@ -588,153 +507,6 @@ namespace Stellogistics
             }
 
             FlushSavedAstroItemOverrides();
-        }
-
-        // ---- Ignore planets and star systems per galaxy from Finder searches ----
-
-        private void ParseSavedIgnoredAstros()
-        {
-            _ignoredAstrosBySeed.Clear();
-            string raw = SavedIgnoredAstros.Value;
-            if (string.IsNullOrEmpty(raw)) return;
-
-            string[] pairs = raw.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string p in pairs)
-            {
-                string[] halves = p.Split(new[] { ':' });
-                if (halves.Length != 2) continue;
-                if (!int.TryParse(halves[0].Trim(), out int seed)) continue;
-                string[] ids = halves[1].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                HashSet<int> set = new HashSet<int>();
-                for (int i = 0; i < ids.Length; i++)
-                {
-                    if (int.TryParse(ids[i], out int id) && id > 0)
-                    {
-                        set.Add(id);
-                    }
-                }
-                if (set.Count > 0) _ignoredAstrosBySeed[seed] = set;
-            }
-        }
-
-        private void FlushSavedIgnoredAstros()
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (var kv in _ignoredAstrosBySeed)
-            {
-                if (kv.Value == null || kv.Value.Count == 0) continue;
-                if (sb.Length > 0) sb.Append(',');
-                sb.Append(kv.Key).Append(':');
-                bool first = true;
-                foreach (int id in kv.Value)
-                {
-                    if (!first) sb.Append('|');
-                    sb.Append(id);
-                    first = false;
-                }
-            }
-            SavedIgnoredAstros.Value = sb.ToString();
-            _configFile.Save();
-        }
-
-        /// <summary>
-        /// Astro ids of zero or below never count as ignored, matching the way they are rejected on
-        /// parse and on toggle.
-        /// </summary>
-        public bool IsAstroIgnored(int galaxySeed, int astroId)
-        {
-            if (astroId <= 0) return false;
-            return _ignoredAstrosBySeed.TryGetValue(galaxySeed, out HashSet<int> set) && set.Contains(astroId);
-        }
-
-        /// <summary>
-        /// A planet is also treated as ignored when its whole star system is.
-        /// </summary>
-        public bool IsPlanetOrStarIgnored(int galaxySeed, PlanetData planet)
-        {
-            if (planet == null) return false;
-            if (IsAstroIgnored(galaxySeed, planet.astroId)) return true;
-            if (planet.star != null && IsAstroIgnored(galaxySeed, planet.star.astroId)) return true;
-            return false;
-        }
-
-        public void ToggleAstroIgnored(int galaxySeed, int astroId)
-        {
-            if (astroId <= 0) return;
-            if (!_ignoredAstrosBySeed.TryGetValue(galaxySeed, out HashSet<int> set))
-            {
-                set = new HashSet<int>();
-                _ignoredAstrosBySeed[galaxySeed] = set;
-            }
-            if (!set.Remove(astroId))
-            {
-                set.Add(astroId);
-            }
-            FlushSavedIgnoredAstros();
-        }
-
-        /// <summary>
-        /// Flushes only when membership actually changed. Un-ignoring in a galaxy with no set
-        /// returns without creating one.
-        /// </summary>
-        public void SetAstroIgnored(int galaxySeed, int astroId, bool ignored)
-        {
-            if (astroId <= 0) return;
-            if (!_ignoredAstrosBySeed.TryGetValue(galaxySeed, out HashSet<int> set))
-            {
-                if (!ignored) return;
-                set = new HashSet<int>();
-                _ignoredAstrosBySeed[galaxySeed] = set;
-            }
-            bool changed = ignored ? set.Add(astroId) : set.Remove(astroId);
-            if (changed) FlushSavedIgnoredAstros();
-        }
-
-        /// <summary>
-        /// Saves only if the galaxy had an entry.
-        /// </summary>
-        public void ClearAllIgnoredAstros(int galaxySeed)
-        {
-            if (_ignoredAstrosBySeed.Remove(galaxySeed))
-            {
-                FlushSavedIgnoredAstros();
-            }
-        }
-
-        public int GetIgnoredAstroCount(int galaxySeed)
-        {
-            return _ignoredAstrosBySeed.TryGetValue(galaxySeed, out HashSet<int> set) ? set.Count : 0;
-        }
-
-        // ---- Custom panel layout ----
-
-        public void SaveCustomPanelPosition(float x, float y)
-        {
-            UseCustomPosition.Value = true;
-            CustomPanelPosX.Value = x;
-            CustomPanelPosY.Value = y;
-            _configFile.Save();
-        }
-
-        /// <summary>
-        /// Values are stored as given. BepInEx's range check applies to whatever is assigned, so
-        /// out-of-range sizes may be clamped on assignment.
-        /// </summary>
-        public void SavePanelSize(float width, float maxHeight)
-        {
-            PanelWidth.Value = width;
-            PanelMaxHeight.Value = maxHeight;
-            _configFile.Save();
-        }
-
-        public void ResetPanelLayout()
-        {
-            UseCustomPosition.Value = false;
-            CustomPanelPosX.Value = DefaultPosX;
-            CustomPanelPosY.Value = DefaultPosY;
-            PanelWidth.Value = DefaultWidth;
-            PanelMaxHeight.Value = DefaultMaxHeight;
-            _configFile.Save();
         }
     }
 }

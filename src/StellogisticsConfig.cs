@@ -5,11 +5,18 @@ using UnityEngine;
 
 namespace Stellogistics
 {
+    public class FilterSnapshot
+    {
+        public EItemCategoryFilter CategoryMask;
+        public bool HiddenItemsInitialized;
+        public HashSet<int> HiddenItems;
+    }
+
     /// <summary>
     /// Strongly typed configuration holder and synchronization layer bridging
     /// BepInEx ConfigEntries with game logic and UI events.
     /// </summary>
-    public class StellogisticsConfig
+    public partial class StellogisticsConfig
     {
         private readonly ConfigFile _configFile;
         private readonly HashSet<int> _hiddenItems = new HashSet<int>();
@@ -45,39 +52,6 @@ namespace Stellogistics
         public ConfigEntry<string> SavedAstroFilters { get; }
         public ConfigEntry<string> SavedAstroItemOverrides { get; }
         public ConfigEntry<string> SavedIgnoredAstros { get; }
-
-        public StellogisticsConfig(ConfigFile config)
-        {
-            _configFile = config;
-            // Setting a value no longer writes the file; every method that changes settings calls
-            // Save itself.
-            _configFile.SaveOnConfigSet = false;
-
-            EnableMod = config.Bind("General", "EnableMod", true, "Enable the Stellogistics import/export panel on the Starmap.");
-            IncludeOrbitalCollectors = config.Bind("Logistics", "IncludeOrbitalCollectors", false, "Include Gas Giant Orbital Collectors (Hydrogen, Deuterium, Fire Ice) in Exports (Default: false).");
-            StarSystemFilterMode = config.Bind("Logistics", "StarSystemFilterMode", EStarFilterMode.InterstellarSmart, "How to filter intra-system trade when viewing an entire Star System:\nInterstellarSmart: Excludes slots restricted to intra-system range (<1 LY) and internal supply+demand pairs that have no external star routes.\nNetOutIntraSystem: Nets total Supply against total Demand within the same star system.\nAllRemoteSlots: Shows all Remote Supply and Remote Demand slots in the star system.");
-            SortOrder = config.Bind("Display", "SortOrder", ESortOrder.ShortageFirst, "How combined items are sorted in the Exports and Imports lists:\nShortageFirst: Items running empty (Exports) or starved (Imports) appear at the top.\nItemId: Sorted by DSP item ID.\nStoredAmountDesc: Sorted by highest stored amount first.");
-            ShowOnHover = config.Bind("Display", "HoverStarmapTargets", false, "Switch to planet or star on hover in the Starmap (Default: false).");
-            ShowInTransitBar = config.Bind("Display", "ShowInTransitBar", true, "Show a hatched bar extension on item rows indicating inbound (+ in-transit) cargo on the way.");
-            ShowIdleVessels = config.Bind("Display", "ShowIdleVessels", false, "When false (Default), shows Vessels on route; when true, shows idle Vessels. Click the Vessels text in the header to toggle.");
-            RefreshRate = config.Bind("Display", "RefreshRate", ERefreshRate.Medium, "How frequently the Starmap logistics panel refreshes its data:\nFast (Live): Every 0.10s (10/s)\nMedium: Every 1.00s (1/s, Default)\nSlow: Every 10.0s (1/10s)\nPaused: Pauses automatic periodic refreshes (still updates on target change or UI clicks).");
-            CriticalThresholdPercent = config.Bind("Thresholds", "CriticalThresholdPercent", 15, new ConfigDescription("Storage fullness percentage at or below which an item is highlighted Red (Critical / Empty).", new AcceptableValueRange<int>(1, 50)));
-            WarningThresholdPercent = config.Bind("Thresholds", "WarningThresholdPercent", 40, new ConfigDescription("Storage fullness percentage at or below which an item is highlighted Orange (Low / Depleting).", new AcceptableValueRange<int>(10, 85)));
-            ExcludeFullThresholdPercent = config.Bind("Thresholds", "ExcludeFullThresholdPercent", 90, new ConfigDescription("Storage fullness percentage at or above which an item is excluded when the Exclude Full filter is enabled (90 = excludes >=90% including freshly tapped storages; 100 = only 100%; 41 = excludes all green Healthy entries).", new AcceptableValueRange<int>(40, 100)));
-            PanelWidth = config.Bind("UI", "PanelWidth", DefaultWidth, new ConfigDescription("Width of the Stellogistics panel in pixels.", new AcceptableValueRange<float>(240f, 700f)));
-            PanelMaxHeight = config.Bind("UI", "PanelMaxHeight", DefaultMaxHeight, new ConfigDescription("Maximum height of the scrollable list area in pixels.", new AcceptableValueRange<float>(DefaultPosX, 950f)));
-            UseCustomPosition = config.Bind("UI", "UseCustomPosition", false, "True when the user has dragged the Stellogistics panel to a custom screen position.");
-            CustomPanelPosX = config.Bind("UI", "CustomPanelPosX", DefaultPosX, "Saved X anchoredPosition (from top-left) of the Stellogistics panel.");
-            CustomPanelPosY = config.Bind("UI", "CustomPanelPosY", DefaultPosY, "Saved Y anchoredPosition (from top-left) of the Stellogistics panel.");
-
-            DefaultCategoryFilter = config.Bind("Filters", "DefaultCategoryFilter", EItemCategoryFilter.All, "Global item category filter mask.");
-            SavedAstroFilters = config.Bind("Filters", "SavedAstroFilters", "", "Serialized global item category filter (legacy format: global:mask).");
-            SavedAstroItemOverrides = config.Bind("Filters", "SavedAstroItemOverrides", "", "Serialized individual hidden item IDs (format: global:id1|id2).");
-            SavedIgnoredAstros = config.Bind("Filters", "SavedIgnoredAstros", "", "Serialized per-galaxy ignored planet and star system astroIds for the Finder (format: seed:astroId1|astroId2,...).");
-
-            ParseSavedFilterState();
-            ParseSavedIgnoredAstros();
-        }
 
         public void Save()
         {

@@ -102,7 +102,7 @@ namespace Stellogistics
 
         private UIStarmap _currentStarmap;
         private readonly HashSet<int> _storedItemsSet = new HashSet<int>();
-        private readonly HashSet<int> _savedFinderHiddenSnapshot = new HashSet<int>();
+        private FilterSnapshot _savedFinderHiddenSnapshot;
         private bool _hasSavedFinderSnapshot;
         private bool _finderModeActive;
         private int _lastFinderCheckedCount;
@@ -881,9 +881,9 @@ namespace Stellogistics
                 _config.ExcludeFullThresholdPercent.Value = next;
                 // Choosing a threshold also switches the exclude filter on for the current target
                 // if it was off, so the click always has a visible effect.
-                if (!_config.GetExclude100PercentForAstro(_lastGalaxySeed, _lastTargetAstroId))
+                if (!_config.ExcludeEnabled)
                 {
-                    _config.ToggleExclude100PercentForAstro(_lastGalaxySeed, _lastTargetAstroId);
+                    _config.ToggleExcludeEnabled();
                 }
                 RefreshOptionsMenuState();
                 _forceRefresh = true;
@@ -915,7 +915,7 @@ namespace Stellogistics
             Text resetTxt = resetBtn.GetComponentInChildren<Text>();
             resetTxt.text = "Reset Filters";
             resetBtn.onClick.AddListener(() => {
-                _config.ResetFilterForAstro(_lastGalaxySeed, _lastTargetAstroId);
+                _config.ResetFilter();
                 RefreshOptionsMenuState();
                 RefreshCustomPickerCells();
                 _forceRefresh = true;
@@ -1227,7 +1227,7 @@ namespace Stellogistics
                 // A bulk edit replaces the filter the user will be returned to, so the drill-down
                 // snapshot is no longer valid.
                 _hasSavedFinderSnapshot = false;
-                _config.SetCustomItemsAllVisible(_lastGalaxySeed, _lastTargetAstroId, true);
+                _config.SetCustomItemsAllVisible(true);
                 RefreshCustomPickerCells();
                 RefreshOptionsMenuState();
                 _forceRefresh = true;
@@ -1243,7 +1243,7 @@ namespace Stellogistics
             _pickerUncheckAllBtn = uncheckAllBtn;
             _pickerUncheckAllBtn.onClick.AddListener(() => {
                 _hasSavedFinderSnapshot = false;
-                _config.SetCustomItemsAllVisible(_lastGalaxySeed, _lastTargetAstroId, false);
+                _config.SetCustomItemsAllVisible(false);
                 RefreshCustomPickerCells();
                 RefreshOptionsMenuState();
                 _forceRefresh = true;
@@ -1408,7 +1408,7 @@ namespace Stellogistics
                     var hoverHandler = cellGo.GetComponent<ItemCellHoverHandler>();
                     hoverHandler.OnHoverEnter = () => {
                         if (_customPickerHoveredLabel == null) return;
-                        bool isShown = _config.IsItemVisibleForAstro(_lastGalaxySeed, _lastTargetAstroId, itemId, itemCategory);
+                        bool isShown = _config.IsItemVisible(itemId, itemCategory);
                         _customPickerHoveredLabel.text = isShown ? $"{itemName} (Shown)" : $"{itemName} (Hidden)";
                         _customPickerHoveredLabel.color = isShown ? HealthyColor : WarningColor;
                     };
@@ -1804,8 +1804,8 @@ namespace Stellogistics
             // A manual change in the picker also discards the drill-down snapshot, so going back
             // does not undo it.
             _hasSavedFinderSnapshot = false;
-            _config.ToggleItemOverrideForAstro(_lastGalaxySeed, _lastTargetAstroId, itemId);
-            bool isShown = _config.IsItemVisibleForAstro(_lastGalaxySeed, _lastTargetAstroId, itemId, itemCategory);
+            _config.ToggleItemOverride(itemId);
+            bool isShown = _config.IsItemVisible(itemId, itemCategory);
 
             if (_customPickerHoveredLabel != null)
             {
@@ -1842,7 +1842,7 @@ namespace Stellogistics
 
                 if (visible)
                 {
-                    bool itemVisible = _config.IsItemVisibleForAstro(_lastGalaxySeed, _lastTargetAstroId, cell.ItemId, cell.Category);
+                    bool itemVisible = _config.IsItemVisible(cell.ItemId, cell.Category);
                     
                     cell.BgImage.color = itemVisible ? new Color(0.16f, 0.32f, 0.48f, 0.96f) : new Color(0.05f, 0.08f, 0.12f, 0.82f);
                     cell.IconImage.color = itemVisible ? Color.white : new Color(0.75f, 0.80f, 0.86f, 0.52f);
@@ -2335,14 +2335,14 @@ namespace Stellogistics
             if (_hasSavedFinderSnapshot)
             {
                 _hasSavedFinderSnapshot = false;
-                // Restoring the snapshot puts back the hidden-item set that was in effect before a
+                // Restoring the snapshot puts back the filter that was in effect before a
                 // row click narrowed the view to one item. Without a snapshot, every item is
                 // shown.
-                _config.RestoreHiddenItemsSnapshot(_lastGalaxySeed, _lastTargetAstroId, _savedFinderHiddenSnapshot);
+                _config.ApplyFilterSnapshot(_savedFinderHiddenSnapshot);
             }
             else
             {
-                _config.SetCustomItemsAllVisible(_lastGalaxySeed, _lastTargetAstroId, true);
+                _config.SetCustomItemsAllVisible(true);
             }
 
             _finderModeActive = true;
@@ -2524,26 +2524,26 @@ namespace Stellogistics
 
         private void OnCategoryToggleClicked(EItemCategoryFilter category)
         {
-            // The Exclude row is a separate per-target switch, not a bit in the category mask.
+            // The Exclude row switches the exclude filter, not a category.
             if (category == EItemCategoryFilter.Exclude100Percent)
             {
-                _config.ToggleExclude100PercentForAstro(_lastGalaxySeed, _lastTargetAstroId);
+                _config.ToggleExcludeEnabled();
                 RefreshOptionsMenuState();
                 _forceRefresh = true;
                 return;
             }
 
-            EItemCategoryFilter current = _config.GetFilterForAstro(_lastGalaxySeed, _lastTargetAstroId);
+            EItemCategoryFilter current = _config.CategoryFilter;
             // This flips one category bit. For example, a mask of Materials|Components with
             // Components clicked becomes Materials alone. The clicked category is also passed to
-            // SetFilterForAstro as the cleared-override argument.
+            // SetCategoryFilter as the cleared-override argument.
             EItemCategoryFilter nextMask = ((current & category) != 0) ? (current & ~category) : (current | category);
             SetCurrentTargetCategoryFilter(nextMask, category);
         }
 
         private void SetCurrentTargetCategoryFilter(EItemCategoryFilter mask, EItemCategoryFilter clearedOverrideCategories = EItemCategoryFilter.None)
         {
-            _config.SetFilterForAstro(_lastGalaxySeed, _lastTargetAstroId, mask, clearedOverrideCategories);
+            _config.SetCategoryFilter(mask, clearedOverrideCategories);
             RefreshOptionsMenuState();
             RefreshCustomPickerCells();
             _forceRefresh = true;
@@ -2555,9 +2555,9 @@ namespace Stellogistics
             // calls this again.
             if (!_optionsMenuOpen) return;
 
-            EItemCategoryFilter currentMask = _config.GetFilterForAstro(_lastGalaxySeed, _lastTargetAstroId);
+            EItemCategoryFilter currentMask = _config.CategoryFilter;
             
-            bool hasCustom = _config.HasCustomFilterForAstro(_lastGalaxySeed, _lastTargetAstroId);
+            bool hasCustom = _config.HasCustomFilter;
             _optionsTargetLabel.text = hasCustom
                 ? "Global Filter (Active across Starmap)"
                 : "Global Filter (All Shown)";
@@ -3200,14 +3200,14 @@ namespace Stellogistics
                         // The snapshot is taken only on the first drill-down. Later row clicks in
                         // the same chain must not overwrite the original set with a single-item
                         // filter.
-                        _config.CopyHiddenItemsSnapshot(_lastGalaxySeed, _lastTargetAstroId, _savedFinderHiddenSnapshot);
+                        _savedFinderHiddenSnapshot = _config.CreateFilterSnapshot();
                         _hasSavedFinderSnapshot = true;
                     }
 
                     // Clicking a row switches to Finder mode focused on just that item for the
                     // current target's filter.
                     _finderModeActive = true;
-                    _config.SetCustomSingleItemOnly(_lastGalaxySeed, _lastTargetAstroId, capturedItemId);
+                    _config.SetOnlyItemsVisible(new[] { capturedItemId });
                     if (_customPickerOpen)
                     {
                         SetCustomPickerTab(_customPickerActiveTab);
@@ -3280,10 +3280,10 @@ namespace Stellogistics
             string ignoreStatus = summary.IgnoredPlanetMatchCount > 0
                 ? $" • {summary.IgnoredPlanetMatchCount} Ignored"
                 : (ignoredCountForDisplay > 0 ? $" • {ignoredCountForDisplay} Filtered" : "");
-            // The Healthy-only wording is used only when excluding full slots is on for astro 0
+            // The Healthy-only wording is used only when excluding full slots is on
             // and the threshold is no more than WarningThresholdPercent + 1. That is the case for
             // the 41 (">40%") setting with a 40% warning level.
-            bool showHiddenCount = _config.GetExclude100PercentForAstro(_lastGalaxySeed, 0) && _config.ExcludeFullThresholdPercent.Value <= _config.WarningThresholdPercent.Value + 1;
+            bool showHiddenCount = _config.ExcludeEnabled && _config.ExcludeFullThresholdPercent.Value <= _config.WarningThresholdPercent.Value + 1;
             string pauseIndicator = (_config.RefreshRate.Value == ERefreshRate.Paused) ? " • <color=#FFD24C>⏸ Paused</color>" : "";
 
             // Active scope summary
@@ -3596,11 +3596,11 @@ namespace Stellogistics
                     {
                         // This uses the same one-time snapshot as BindRow, so "← All" always
                         // returns to the filter that was set before the first drill-down.
-                        _config.CopyHiddenItemsSnapshot(_lastGalaxySeed, _lastTargetAstroId, _savedFinderHiddenSnapshot);
+                        _savedFinderHiddenSnapshot = _config.CreateFilterSnapshot();
                         _hasSavedFinderSnapshot = true;
                     }
 
-                    _config.SetCustomSingleItemOnly(_lastGalaxySeed, _lastTargetAstroId, capturedItemId);
+                    _config.SetOnlyItemsVisible(new[] { capturedItemId });
                     if (_customPickerOpen)
                     {
                         SetCustomPickerTab(_customPickerActiveTab);
