@@ -44,9 +44,10 @@ public static class Host
     }
 
     /// <summary>
-    /// Two stars and three planets. Vega I supplies iron ingots and circuit boards and demands iron
-    /// ore, circuit boards and warpers; Vega II is a gas giant with an orbital collector; Rigel I
-    /// supplies iron ore and warpers and demands iron ingots.
+    /// Two stars and three planets. Vega I supplies iron ingots and circuit boards, demands iron
+    /// ore, circuit boards and warpers, and keeps a logistics station in a storage box; Vega II is
+    /// a gas giant with an orbital collector; Rigel I supplies iron ore and (empty) warpers and
+    /// demands iron ingots.
     /// </summary>
     public static void BuildGalaxy()
     {
@@ -77,7 +78,7 @@ public static class Host
         StationComponent rigelA = Station(1, 4, 201, false,
             Slot(1001, ELogisticStorage.Supply, 8000, 10000),
             Slot(1101, ELogisticStorage.Demand, 1500, 10000, 2000),
-            Slot(1210, ELogisticStorage.Supply, 400, 1000));
+            Slot(1210, ELogisticStorage.Supply, 0, 1000));
         Pair(vegaA, 0, rigelA, 1);
         Pair(rigelA, 0, vegaA, 3);
         Pair(vegaA, 1, vegaB, 0);
@@ -87,6 +88,8 @@ public static class Host
         var rigel = new StarData { id = 2, astroId = 200, displayName = "Rigel" };
         vega.planets = new[] { Planet(vega, 101, "Vega I", vegaA, vegaB), Planet(vega, 102, "Vega II", collector) };
         rigel.planets = new[] { Planet(rigel, 201, "Rigel I", rigelA) };
+        var box = new StorageComponent { id = 1, grids = new[] { new StorageComponent.GRID { itemId = 2104 } } };
+        vega.planets[0].factory.factoryStorage = new FactoryStorage { storagePool = new[] { null, box }, storageCursor = 2 };
 
         var astros = new AstroData[300];
         astros[101] = new AstroData { uPos = new VectorLF3(0, 0, 0), uRadius = 200f };
@@ -105,7 +108,7 @@ public static class Host
         };
     }
 
-    /// <summary>The game's UI root with the starmap and its planet and star detail windows.</summary>
+    /// <summary>The game's UI root with the starmap (its planet and star markers) and detail windows.</summary>
     public static UIGame CreateGameUi()
     {
         var starmapGo = new GameObject("UIStarmap", typeof(RectTransform), typeof(UIStarmap));
@@ -116,13 +119,16 @@ public static class Host
             planetDetail = new GameObject("UIPlanetDetail").AddComponent<UIPlanetDetail>(),
             starDetail = new GameObject("UIStarDetail").AddComponent<UIStarDetail>()
         };
+        ui.starmap.starUIs = GameMain.galaxy.stars.Select(star => new UIStarmapStar { star = star }).ToArray();
+        ui.starmap.planetUIs = GameMain.galaxy.stars.SelectMany(star => star.planets)
+            .Select(planet => new UIStarmapPlanet { planet = planet }).ToArray();
         UIRoot.instance = new UIRoot { uiGame = ui };
         return ui;
     }
 
     /// <summary>
     /// The panel's visible texts from top to bottom, one line per text, rich-text tags removed;
-    /// the texts of an element made of texts alone (a row, a section header) share one line.
+    /// the texts of a button (a row, a section header, a toggle) share one line.
     /// </summary>
     public static string PanelText(UIStarmap starmap)
     {
@@ -139,22 +145,22 @@ public static class Host
             .Where(child => child.gameObject.activeSelf)
             .OrderByDescending(child => child is RectTransform rt ? rt.offsetMax.y - (1f - rt.anchorMax.y) * height : 0f)
             .ToArray();
-        bool textsOnly = children.All(child => child.childCount == 0);
-        var line = new[] { node }.Concat(textsOnly ? children : Array.Empty<Transform>())
+        bool isButton = node.GetComponent<Button>() != null;
+        var line = new[] { node }.Concat(children.Where(child => isButton && child.childCount == 0))
             .Select(t => t.GetComponent<Text>()?.text).Where(text => !string.IsNullOrEmpty(text));
         if (line.Any()) output.Append(Regex.Replace(string.Join(" | ", line), "<[^>]+>", "")).Append('\n');
-        if (!textsOnly) foreach (Transform child in children) AppendTexts(child, output);
+        foreach (Transform child in children.Where(child => !isButton || child.childCount > 0)) AppendTexts(child, output);
     }
 
     private static void PrintPanel(UIStarmap starmap) => Console.WriteLine(PanelText(starmap));
 
-    private static ItemProto Item(int id, string name, EItemType type, int gridIndex) =>
+    public static ItemProto Item(int id, string name, EItemType type, int gridIndex) =>
         new ItemProto { ID = id, name = name, Type = type, GridIndex = gridIndex, CanBuild = type == EItemType.Logistics };
 
-    private static StationStore Slot(int itemId, ELogisticStorage logic, int count, int max, int remoteOrder = 0) =>
+    public static StationStore Slot(int itemId, ELogisticStorage logic, int count, int max, int remoteOrder = 0) =>
         new StationStore { itemId = itemId, remoteLogic = logic, count = count, max = max, remoteOrder = remoteOrder };
 
-    private static StationComponent Station(int id, int gid, int planetId, bool isCollector, params StationStore[] storage) =>
+    public static StationComponent Station(int id, int gid, int planetId, bool isCollector, params StationStore[] storage) =>
         new StationComponent
         {
             id = id, gid = gid, planetId = planetId, isStellar = true, isCollector = isCollector, storage = storage,
@@ -165,14 +171,14 @@ public static class Host
         };
 
     /// <summary>Records a remote route on both stations, as the game's transport does.</summary>
-    private static void Pair(StationComponent supply, int supplyIndex, StationComponent demand, int demandIndex)
+    public static void Pair(StationComponent supply, int supplyIndex, StationComponent demand, int demandIndex)
     {
         var pair = new SupplyDemandPair { supplyId = supply.gid, supplyIndex = supplyIndex, demandId = demand.gid, demandIndex = demandIndex };
         supply.remotePairs[supply.remotePairTotalCount++] = pair;
         demand.remotePairs[demand.remotePairTotalCount++] = pair;
     }
 
-    private static PlanetData Planet(StarData star, int id, string name, params StationComponent[] stations)
+    public static PlanetData Planet(StarData star, int id, string name, params StationComponent[] stations)
     {
         var pool = new StationComponent[stations.Length + 1];
         stations.CopyTo(pool, 1);
