@@ -51,7 +51,9 @@ namespace Stellogistics.Tests
             Starmap._OnClose();
             Assert.False(first.gameObject.activeSelf);
 
+            Station(0, 0, 1).storage[0].count = 9000;
             Starmap._OnOpen();
+            Assert.Contains("Iron Ingot | 9.0k / 10k", Text);
             Localization.CurrentLanguageLCID = 2052;
             Starmap._OnUpdate();
             Assert.NotSame(first, Panel);
