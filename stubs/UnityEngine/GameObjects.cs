@@ -11,11 +11,10 @@ namespace UnityEngine
     {
         public string name { get; set; }
 
-        /// <summary>Destroys a GameObject with its children, or removes a component.</summary>
+        /// <summary>Destroys a GameObject with its children, at once.</summary>
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) go.DestroyTree();
-            else if (obj is Component c && c.gameObject != null) c.gameObject.RemoveComponent(c);
         }
 
         /// <summary>Calls the parameterless method of that name, at any access level, if the type defines one.</summary>
@@ -35,8 +34,6 @@ namespace UnityEngine
         private bool _activeSelf = true;
 
         public Transform transform { get; }
-
-        public GameObject() : this("New Game Object") { }
 
         /// <summary>Makes a RectTransform when one is listed, else a Transform, then adds the other components.</summary>
         public GameObject(string name, params Type[] components)
@@ -67,12 +64,6 @@ namespace UnityEngine
         {
             component.gameObject = this;
             _components.Add(component);
-        }
-
-        internal void RemoveComponent(Component component)
-        {
-            SendMessage(component, "OnDestroy");
-            _components.Remove(component);
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
@@ -117,7 +108,7 @@ namespace UnityEngine
             if (activeInHierarchy) SendToActiveTree(this, "OnDisable");
             for (int i = transform.childCount - 1; i >= 0; i--) transform.GetChild(i).gameObject.DestroyTree();
             foreach (Component c in _components.ToArray()) SendMessage(c, "OnDestroy");
-            transform.SetParent(null);
+            transform.SetParent(null, true);
         }
     }
 
@@ -146,8 +137,6 @@ namespace UnityEngine
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) => _children[index];
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
