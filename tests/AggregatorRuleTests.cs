@@ -17,7 +17,7 @@ namespace Stellogistics.Tests
             Host.BuildGalaxy();
             LogisticsAggregator.InvalidateCaches();
             string file = Path.Combine(Path.GetTempPath(), "stellogistics-tests", Path.GetRandomFileName(), "rules.cfg");
-            _config = new StellogisticsConfig(new ConfigFile(file, false));
+            _config = new StellogisticsConfig(new ConfigFile(file));
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Stellogistics.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(_file));
                 File.WriteAllText(_file, "[Filters]\n" + filters);
             }
-            return new StellogisticsConfig(new ConfigFile(_file, false));
+            return new StellogisticsConfig(new ConfigFile(_file));
         }
 
         private static bool Visible(StellogisticsConfig config, int itemId) =>

@@ -15,7 +15,7 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
 
         /// <summary>Reads the file at configPath, if there is one.</summary>
-        public ConfigFile(string configPath, bool saveOnInit)
+        public ConfigFile(string configPath)
         {
             ConfigFilePath = configPath;
             if (File.Exists(configPath))
@@ -32,7 +32,6 @@ namespace BepInEx.Configuration
                     }
                 }
             }
-            if (saveOnInit) Save();
         }
 
         public string ConfigFilePath { get; }
