@@ -237,7 +237,8 @@ namespace Stellogistics
 
         /// <summary>
         /// Ids that are zero, negative or non-numeric are dropped. A key whose list ends up empty
-        /// gets no entry, which differs from an empty set (see IsItemVisibleForAstro).
+        /// gets no entry, which differs from an empty set (see IsItemVisibleForAstro), unless the
+        /// list was written empty.
         /// </summary>
         private void ParseSavedAstroItemOverrides()
         {
@@ -262,22 +263,23 @@ namespace Stellogistics
                         }
                     }
                     // A key with no valid ids creates no set here, so visibility falls back to the
-                    // category mask and not to "nothing hidden".
-                    if (set.Count > 0) _astroItemOverridesCache[key] = set;
+                    // category mask and not to "nothing hidden"; an empty list ("global:") is an
+                    // empty set.
+                    if (set.Count > 0 || kv[1].Trim().Length == 0) _astroItemOverridesCache[key] = set;
                 }
             }
         }
 
         /// <summary>
-        /// Empty sets are skipped, so after a reload an emptied hidden set has no entry at all and
-        /// the category mask decides visibility again.
+        /// Empty sets are written as "key:", so after a reload an emptied hidden set still shows
+        /// every item; only a key with no set leaves visibility to the category mask.
         /// </summary>
         private void FlushSavedAstroItemOverrides()
         {
             StringBuilder sb = new StringBuilder();
             foreach (var kv in _astroItemOverridesCache)
             {
-                if (kv.Value == null || kv.Value.Count == 0) continue;
+                if (kv.Value == null) continue;
                 if (sb.Length > 0) sb.Append(',');
                 sb.Append(kv.Key).Append(':');
                 bool first = true;

@@ -133,8 +133,9 @@ namespace Stellogistics
                 }
             }
 
-            // Hidden items count as initialized only if the saved list holds at least one valid
-            // id; otherwise the category mask alone decides visibility.
+            // Hidden items count as initialized if the saved list holds at least one valid id or
+            // is written empty ("global:", every item shown); otherwise the category mask alone
+            // decides visibility.
             _hiddenItems.Clear();
             _hiddenItemsInitialized = false;
 
@@ -157,7 +158,7 @@ namespace Stellogistics
                             }
                         }
 
-                        if (_hiddenItems.Count > 0)
+                        if (_hiddenItems.Count > 0 || parts[1].Trim().Length == 0)
                         {
                             _hiddenItemsInitialized = true;
                         }
@@ -177,10 +178,10 @@ namespace Stellogistics
             DefaultCategoryFilter.Value = _categoryMask;
             SavedAstroFilters.Value = $"{GlobalFilterKey}:{(int)_categoryMask}";
 
-            if (_hiddenItems.Count == 0)
+            if (!_hiddenItemsInitialized)
             {
-                // An empty set is written as an empty string, so after a reload the filter is back
-                // to mask-only mode.
+                // Mask-only mode is written as an empty string; an initialized empty set is written
+                // as "global:", so after a reload every item stays shown whatever the mask says.
                 SavedAstroItemOverrides.Value = "";
             }
             else

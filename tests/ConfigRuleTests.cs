@@ -71,6 +71,17 @@ namespace Stellogistics.Tests
             Assert.Contains("SavedAstroItemOverrides = \n", File.ReadAllText(_file));
         }
 
+        [Fact]
+        public void PerTargetFilter_AnEmptiedHiddenSetStillShowsEveryItemAfterAReload()
+        {
+            StellogisticsConfig config = Load();
+            config.SetFilterForAstro(0, 0, EItemCategoryFilter.All & ~EItemCategoryFilter.RawResources, EItemCategoryFilter.RawResources);
+            config.ToggleItemOverrideForAstro(0, 0, 1001);
+            config.ToggleItemOverrideForAstro(0, 0, 1120);
+
+            Assert.True(Load().IsItemVisibleForAstro(0, 0, 1001, EItemCategoryFilter.RawResources));
+        }
+
         [Theory]
         [InlineData(false, 90, 100, EHealthStatus.Healthy, false)]
         [InlineData(true, 100, 100, EHealthStatus.Healthy, true)]

@@ -408,6 +408,16 @@ namespace Stellogistics.Tests
             Assert.Equal(new Vector2(200f, -300f), ((RectTransform)Panel.transform).anchoredPosition);
             Assert.Contains("Sort: ID\n", Text);
             Assert.DoesNotContain("Iron Ore", Text);
+
+            // The unchecked category's items shown again one by one in the picker stay shown.
+            Click("OptionsBtn");
+            Click("BtnCustom");
+            Click("ItemCell_1001");
+            Click("ItemCell_1120");
+            UnityEngine.Object.Destroy(PluginGo);
+            PluginGo = Host.LoadPlugin();
+            Starmap._OnOpen();
+            Assert.Contains("Iron Ore | 0 / 5.0k", Text);
         }
 
         [Fact]
