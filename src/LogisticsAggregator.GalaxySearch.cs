@@ -18,8 +18,8 @@ namespace Stellogistics
             if (GameMain.galaxy?.stars == null || GameMain.data == null) return;
             bool includeCollectors = config.IncludeOrbitalCollectors.Value;
 
-            var tmpExp = new Dictionary<int, CombinedLogisticsItem>();
-            var tmpImp = new Dictionary<int, CombinedLogisticsItem>();
+            var planetExports = new Dictionary<int, CombinedLogisticsItem>();
+            var planetImports = new Dictionary<int, CombinedLogisticsItem>();
 
             foreach (var star in GameMain.galaxy.stars)
             {
@@ -33,16 +33,16 @@ namespace Stellogistics
                     // Ignored planets and stars are never recorded as suppliers.
                     if (config.IsPlanetOrStarIgnored(galaxySeed, planet)) continue;
 
-                    tmpExp.Clear();
-                    tmpImp.Clear();
+                    planetExports.Clear();
+                    planetImports.Clear();
                     StationTotals totals = new StationTotals();
                     // A null galactic pool skips pair filtering, so every remote slot on the
                     // planet is considered.
-                    AggregatePlanetStations(planet, star.id, includeCollectors, EStarFilterMode.AllRemoteSlots, null, tmpExp, tmpImp, null, null, ref totals);
+                    AggregatePlanetStations(planet, star.id, includeCollectors, EStarFilterMode.AllRemoteSlots, null, planetExports, planetImports, null, null, ref totals);
 
-                    foreach (var expItem in tmpExp.Values)
+                    foreach (var expItem in planetExports.Values)
                     {
-                        tmpImp.TryGetValue(expItem.ItemId, out var impItem);
+                        planetImports.TryGetValue(expItem.ItemId, out var impItem);
                         RecordPlanetSupplyAvailability(outSupplyByItem, planet.id, star.id, expItem, impItem, critPct, warnPct);
                     }
                 }

@@ -988,8 +988,8 @@ namespace Stellogistics
                 {
                     for (int i = 0; i < itemProto.maincraft.Items.Length; i++)
                     {
-                        int itemId2 = itemProto.maincraft.Items[i];
-                        if (itemId2 > 0 && itemId2 != itemId && seen.Add(itemId2)) ingredients.Add(itemId2);
+                        int ingredientId = itemProto.maincraft.Items[i];
+                        if (ingredientId > 0 && ingredientId != itemId && seen.Add(ingredientId)) ingredients.Add(ingredientId);
                     }
                 }
             }
@@ -1005,8 +1005,8 @@ namespace Stellogistics
                     {
                         for (int j = 0; j < recipe.Items.Length; j++)
                         {
-                            int itemId2 = recipe.Items[j];
-                            if (itemId2 > 0 && itemId2 != itemId && seen.Add(itemId2)) ingredients.Add(itemId2);
+                            int ingredientId = recipe.Items[j];
+                            if (ingredientId > 0 && ingredientId != itemId && seen.Add(ingredientId)) ingredients.Add(ingredientId);
                         }
                     }
                 }
@@ -1026,8 +1026,8 @@ namespace Stellogistics
                     {
                         for (int j = 0; j < recipe.Items.Length; j++)
                         {
-                            int itemId2 = recipe.Items[j];
-                            if (itemId2 > 0 && itemId2 != itemId && seen.Add(itemId2)) ingredients.Add(itemId2);
+                            int ingredientId = recipe.Items[j];
+                            if (ingredientId > 0 && ingredientId != itemId && seen.Add(ingredientId)) ingredients.Add(ingredientId);
                         }
                     }
                 }

@@ -1338,14 +1338,14 @@ namespace Stellogistics
                     // 1-based row, and the last two digits the 1-based column. For example, 1101
                     // is page 1, r=0, c=0, and 2305 is page 2, r=2, c=4. Anything outside the 8x14
                     // grid, or with a page below 1, is skipped.
-                    int packedR = item.GridIndex / 1000;
+                    int page = item.GridIndex / 1000;
                     int r = (item.GridIndex % 1000) / 100 - 1;
                     int c = (item.GridIndex % 100) - 1;
-                    if (packedR < 1 || r < 0 || r >= 8 || c < 0 || c >= 14) continue;
+                    if (page < 1 || r < 0 || r >= 8 || c < 0 || c >= 14) continue;
 
                     // Page 1 goes to the Items tab (1). Every page from 2 upward goes to the
                     // Buildings tab (2).
-                    int catTab = packedR >= 2 ? 2 : 1;
+                    int catTab = page >= 2 ? 2 : 1;
                     int itemId = item.ID;
                     // An item with no name gets "Item #<id>" so the hover label is never blank.
                     string itemName = !string.IsNullOrEmpty(item.name) ? item.name : $"Item #{itemId}";
@@ -2194,7 +2194,7 @@ namespace Stellogistics
 
             var muteHover = muteBtnGo.GetComponent<ItemCellHoverHandler>();
             muteHover.OnHoverEnter = () => {
-                muteImgCell();
+                muteImgHover();
             };
             muteHover.OnHoverExit = () => {
                 muteImgIdle();
@@ -2202,7 +2202,7 @@ namespace Stellogistics
 
             // These local functions capture the per-row image and text, so each row's hover only
             // recolors its own button.
-            void muteImgCell()
+            void muteImgHover()
             {
                 muteBtnImg.color = muteBgHover;
                 muteTxt.color = muteTxtHover;
@@ -2682,18 +2682,18 @@ namespace Stellogistics
 
             // Unscaled time keeps refreshing going while the game's time scale is changed.
             float currentTime = Time.unscaledTime;
-            ERefreshRate safeRate = _config.RefreshRate.Value;
+            ERefreshRate rate = _config.RefreshRate.Value;
             // When the rate is Paused, the timer never fires, and the panel only redraws when a
             // user action sets _forceRefresh.
-            bool passedSecond = (safeRate != ERefreshRate.Paused) && currentTime >= _nextRefreshTime;
-            if (_forceRefresh || passedSecond)
+            bool refreshDue = (rate != ERefreshRate.Paused) && currentTime >= _nextRefreshTime;
+            if (_forceRefresh || refreshDue)
             {
                 _forceRefresh = false;
                 
                 float refreshDelay;
                 // Fast refreshes every 0.1 seconds and Slow every 1.0 second. Medium, and any
                 // other value, uses 0.25 seconds.
-                switch (safeRate)
+                switch (rate)
                 {
                     case ERefreshRate.Fast: refreshDelay = 0.1f; break;
                     case ERefreshRate.Slow: refreshDelay = 1.0f; break;
@@ -2912,30 +2912,30 @@ namespace Stellogistics
 
             _emptyStateGo.SetActive(false);
 
-            float totalRdY = 0f;
+            float contentHeight = 0f;
             if (summary.Exports.Count > 0)
             {
                 // Each section header takes 28 pixels: its 26-pixel height plus 2 pixels of
                 // spacing.
-                totalRdY += 28f;
+                contentHeight += 28f;
                 if (!_exportsCollapsed)
-                    totalRdY += summary.Exports.Count * (RowHeight + RowSpacing);
+                    contentHeight += summary.Exports.Count * (RowHeight + RowSpacing);
             }
 
             if (summary.Imports.Count > 0)
             {
                 // The 4-pixel gap before the imports header is added only if the exports section
                 // took up space, so an imports-only list starts flush at the top.
-                if (totalRdY > 0f) totalRdY += 4f;
-                totalRdY += 28f;
+                if (contentHeight > 0f) contentHeight += 4f;
+                contentHeight += 28f;
                 if (!_importsCollapsed)
-                    totalRdY += summary.Imports.Count * (RowHeight + RowSpacing);
+                    contentHeight += summary.Imports.Count * (RowHeight + RowSpacing);
             }
 
             // This is the total height minus the trailing spacing after the last row. For example,
             // 3 exports and 2 imports, both expanded: 28 + 3 * 40 = 148, then + 4 + 28 + 2 * 40 =
             // 260, minus 2 = 258. The result is never below 56.
-            _activeContentHeight = Mathf.Max(MinScrollHeight, Mathf.Max(0f, totalRdY - RowSpacing));
+            _activeContentHeight = Mathf.Max(MinScrollHeight, Mathf.Max(0f, contentHeight - RowSpacing));
             
             float actualViewportHeight = (_exportsCollapsed && _importsCollapsed)
                 ? Mathf.Min(maxScrollHeight, _activeContentHeight)
@@ -3337,23 +3337,23 @@ namespace Stellogistics
 
             _emptyStateGo.SetActive(false);
 
-            float totalRdY = 0f;
+            float contentHeight = 0f;
             if (summary.ExportingPlanets.Count > 0)
             {
-                totalRdY += 28f;
+                contentHeight += 28f;
                 if (!_exportsCollapsed)
-                    totalRdY += summary.ExportingPlanets.Count * (RowHeight + RowSpacing);
+                    contentHeight += summary.ExportingPlanets.Count * (RowHeight + RowSpacing);
             }
 
             if (summary.ImportingPlanets.Count > 0)
             {
-                if (totalRdY > 0f) totalRdY += 4f;
-                totalRdY += 28f;
+                if (contentHeight > 0f) contentHeight += 4f;
+                contentHeight += 28f;
                 if (!_importsCollapsed)
-                    totalRdY += summary.ImportingPlanets.Count * (RowHeight + RowSpacing);
+                    contentHeight += summary.ImportingPlanets.Count * (RowHeight + RowSpacing);
             }
 
-            _activeContentHeight = Mathf.Max(MinScrollHeight, Mathf.Max(0f, totalRdY - RowSpacing));
+            _activeContentHeight = Mathf.Max(MinScrollHeight, Mathf.Max(0f, contentHeight - RowSpacing));
             
             float actualViewportHeight = (_exportsCollapsed && _importsCollapsed)
                 ? Mathf.Min(maxScrollHeight, _activeContentHeight)
@@ -3645,20 +3645,20 @@ namespace Stellogistics
                 UIStarmapPlanet planetUI = null;
                 if (_currentStarmap.planetUIs != null)
                 {
-                    for (int _i = 0; _i < _currentStarmap.planetUIs.Length; _i++)
+                    for (int i = 0; i < _currentStarmap.planetUIs.Length; i++)
                     {
-                        var _p = _currentStarmap.planetUIs[_i];
-                        if (_p != null && _p.planet == planet) { planetUI = _p; break; }
+                        var candidate = _currentStarmap.planetUIs[i];
+                        if (candidate != null && candidate.planet == planet) { planetUI = candidate; break; }
                     }
                 }
 
                 UIStarmapStar starUI = null;
                 if (planet.star != null && _currentStarmap.starUIs != null)
                 {
-                    for (int _s = 0; _s < _currentStarmap.starUIs.Length; _s++)
+                    for (int i = 0; i < _currentStarmap.starUIs.Length; i++)
                     {
-                        var _st = _currentStarmap.starUIs[_s];
-                        if (_st != null && _st.star == planet.star) { starUI = _st; break; }
+                        var candidate = _currentStarmap.starUIs[i];
+                        if (candidate != null && candidate.star == planet.star) { starUI = candidate; break; }
                     }
                 }
 
