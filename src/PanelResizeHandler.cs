@@ -15,7 +15,7 @@ public class PanelResizeHandler : MonoBehaviour,
     /// <summary>
     /// Reported only if a drag ends without a begin that had a target.
     /// </summary>
-    private float _lastWidth = 310f;
+    private float _lastWidth = StellogisticsConfig.DefaultWidth;
     private float _lastTotalHeight = 300f;
 
     public void OnBeginDrag(PointerEventData eventData)

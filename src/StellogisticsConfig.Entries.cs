@@ -214,7 +214,7 @@ namespace Stellogistics
                 {
                     // Only the low seven bits are kept, so any extra bits in a hand-edited mask
                     // are dropped; 255 becomes 127.
-                    _astroFilterCache[kv[0].Trim()] = (EItemCategoryFilter)(mask & 0x7F);
+                    _astroFilterCache[kv[0].Trim()] = (EItemCategoryFilter)mask & (EItemCategoryFilter.All | EItemCategoryFilter.Exclude100Percent);
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace Stellogistics
         {
             // Starts from DefaultCategoryFilter reduced to the known flags; a valid "global:mask"
             // entry below overrides it.
-            _categoryMask = DefaultCategoryFilter.Value & (EItemCategoryFilter.RawResources | EItemCategoryFilter.Materials | EItemCategoryFilter.Components | EItemCategoryFilter.Buildings | EItemCategoryFilter.ConsumablesAndPods | EItemCategoryFilter.Matrices | EItemCategoryFilter.Exclude100Percent);
+            _categoryMask = DefaultCategoryFilter.Value & (EItemCategoryFilter.All | EItemCategoryFilter.Exclude100Percent);
 
             string globalFiltersData = SavedAstroFilters.Value;
             if (!string.IsNullOrEmpty(globalFiltersData))
@@ -126,7 +126,7 @@ namespace Stellogistics
                     {
                         if (int.TryParse(parts[1], out int mask))
                         {
-                            _categoryMask = (EItemCategoryFilter)(mask & 127);
+                            _categoryMask = (EItemCategoryFilter)mask & (EItemCategoryFilter.All | EItemCategoryFilter.Exclude100Percent);
                             break;
                         }
                     }

@@ -270,7 +270,7 @@ namespace Stellogistics
             }
             else
             {
-                _panelRect.anchoredPosition = new Vector2(82f, -470f);
+                _panelRect.anchoredPosition = new Vector2(StellogisticsConfig.DefaultPosX, StellogisticsConfig.DefaultPosY);
             }
 
             _panelBg = gameObject.AddComponent<Image>();
@@ -1029,7 +1029,7 @@ namespace Stellogistics
             resetPosLabel.text = "Reset UI Position & Size";
             resetPosBtn.onClick.AddListener(() => {
                 _config.ResetPanelLayout();
-                _panelRect.anchoredPosition = new Vector2(82f, -470f);
+                _panelRect.anchoredPosition = new Vector2(StellogisticsConfig.DefaultPosX, StellogisticsConfig.DefaultPosY);
                 PositionCustomPickerBesidePanel();
                 _forceRefresh = true;
             });
@@ -2797,7 +2797,7 @@ namespace Stellogistics
             // A dragged position is left alone. Otherwise the default spot is reapplied on every
             // update, which also undoes any stray movement.
             if (_config.UseCustomPosition.Value) return;
-            _panelRect.anchoredPosition = new Vector2(82f, -470f);
+            _panelRect.anchoredPosition = new Vector2(StellogisticsConfig.DefaultPosX, StellogisticsConfig.DefaultPosY);
         }
 
         private void RenderSummary(LogisticsSummary summary)
