@@ -1,9 +1,4 @@
-using HarmonyLib;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using BepInEx;
-using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 

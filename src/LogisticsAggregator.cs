@@ -860,7 +860,7 @@ namespace Stellogistics
         public static void CollectStoredItemIds(HashSet<int> result, bool forceRefresh = false)
         {
             int currentSeed = GameMain.galaxy != null ? GameMain.galaxy.seed : 0;
-            float now = UnityEngine.Time.unscaledTime;
+            float now = Time.unscaledTime;
             if (!forceRefresh && now < _storedIdsCacheExpiryTime && _storedIdsCachedSeed == currentSeed)
             {
                 result.Clear();
@@ -1041,7 +1041,7 @@ namespace Stellogistics
         {
             int galaxySeed = GameMain.galaxy != null ? GameMain.galaxy.seed : 0;
             var storedIds = new HashSet<int>();
-            LogisticsAggregator.CollectStoredItemIds(storedIds, false);
+            CollectStoredItemIds(storedIds);
 
             int totalItemCount = 0;
             int visibleItemCount = 0;

@@ -129,12 +129,12 @@ namespace Stellogistics
             string sign = amount < 0 ? "-" : "";
 
             // Example: 1234567 gives "1.2M", and -15000 gives "-15k".
-            if (absVal >= 1000000) return string.Format("{0}{1:0.#}M", sign, (double)absVal / 1000000.0);
+            if (absVal >= 1000000) return string.Format("{0}{1:0.#}M", sign, absVal / 1000000.0);
             // From 10k up, a whole number of thousands drops its decimal ("0.#"), so 12000 shows
             // as "12k".
-            if (absVal >= 10000) return string.Format("{0}{1:0.#}k", sign, (double)absVal / 1000.0);
+            if (absVal >= 10000) return string.Format("{0}{1:0.#}k", sign, absVal / 1000.0);
             // Below 10k one decimal is always kept, so 1000 shows as "1.0k" and 1234 as "1.2k".
-            if (absVal >= 1000) return string.Format("{0}{1:0.0}k", sign, (double)absVal / 1000.0);
+            if (absVal >= 1000) return string.Format("{0}{1:0.0}k", sign, absVal / 1000.0);
             return string.Format("{0}{1}", sign, absVal);
         }
     }

@@ -23,10 +23,10 @@ namespace Stellogistics
         }
 
         // Returns the style we should actually apply. CJK always Normal.
-        public static UnityEngine.FontStyle EffectiveFontStyle(UnityEngine.FontStyle baseStyle) {
+        public static FontStyle EffectiveFontStyle(FontStyle baseStyle) {
             // Every style, bold included, collapses to Normal for Chinese and Japanese, not just
             // italic. Bold in, Normal out.
-            return IsCJK ? UnityEngine.FontStyle.Normal : baseStyle;
+            return IsCJK ? FontStyle.Normal : baseStyle;
         }
 
         // Map the game's current language LCID to one of our supported EModLanguage.

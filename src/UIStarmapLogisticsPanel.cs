@@ -1,4 +1,3 @@
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
@@ -672,7 +671,7 @@ namespace Stellogistics
             // stacks when showing a star and stays on one row when showing a planet.
             float threshold = showFifthButton ? StackedWidthFiveBtns : StackedWidthPlanet;
             bool isStacked = panelWidth < threshold;
-            float currentHeaderHeight = panelWidth < threshold ? StackedHeaderHeight : HeaderHeight;
+            float currentHeaderHeight = isStacked ? StackedHeaderHeight : HeaderHeight;
 
             _headerRect.sizeDelta = new Vector2(0f, currentHeaderHeight);
             _scrollViewportRect.anchoredPosition = new Vector2(0f, -currentHeaderHeight);
@@ -1024,8 +1023,7 @@ namespace Stellogistics
             yOffset -= SectionHeaderHeight;
 
             // Reset Position & Size (wide button)
-            Text resetPosLabel;
-            var resetPosBtn = CreateHeaderButton("BtnResetPos", _generalOptionsMenuRect, new Vector2(-6f, yOffset - 4f), new Vector2(224f, 22f), true, out resetPosLabel);
+            var resetPosBtn = CreateHeaderButton("BtnResetPos", _generalOptionsMenuRect, new Vector2(-6f, yOffset - 4f), new Vector2(224f, 22f), true, out Text resetPosLabel);
             resetPosLabel.text = "Reset UI Position & Size";
             resetPosBtn.onClick.AddListener(() => {
                 _config.ResetPanelLayout();
@@ -3166,7 +3164,7 @@ namespace Stellogistics
             }
 
             // Tag slots that have a logistics bottleneck
-            string ilsSpeedupTag = item.HasLogisticsBottleneck ? $"<color=#FFD24C>⚡+ILS</color> • " : "";
+            string ilsSpeedupTag = item.HasLogisticsBottleneck ? "<color=#FFD24C>⚡+ILS</color> • " : "";
 
             // Append live inbound/outbound logistics drone order net-change inline!
             string transitInfo = "";
@@ -3320,7 +3318,7 @@ namespace Stellogistics
                 {
                     // This message refers to the ">40%" setting that showHiddenCount detects
                     // above.
-                    _emptyStateText.text = showHiddenCount ? $"All checked remote slots are Healthy (>40%)!" : $"No planet exports or imports {summary.ItemName}.";
+                    _emptyStateText.text = showHiddenCount ? "All checked remote slots are Healthy (>40%)!" : $"No planet exports or imports {summary.ItemName}.";
                 }
 
                 _activeContentHeight = MinScrollHeight;
@@ -3562,7 +3560,7 @@ namespace Stellogistics
                 prefix = "LOW ";
             }
 
-            string ilsSpeedupTag = item.HasLogisticsBottleneck ? $"<color=#FFD24C>⚡+ILS</color> • " : "";
+            string ilsSpeedupTag = item.HasLogisticsBottleneck ? "<color=#FFD24C>⚡+ILS</color> • " : "";
 
             // Append live inbound/outbound logistics drone order net-change inline!
             string transitInfo = "";
