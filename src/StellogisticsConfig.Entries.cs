@@ -7,7 +7,7 @@ namespace Stellogistics
 {
     /// <summary>
     /// Manages BepInEx configuration settings for Stellogistics.
-    /// Loads and saves the config.cfg file dynamically.
+    /// Loads and saves the plugin's .cfg file.
     /// </summary>
     public partial class StellogisticsConfig
     {
